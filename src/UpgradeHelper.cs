@@ -449,13 +449,13 @@ namespace InstallUpgradeHelper
 
 			string currentDataFolder = _databaseHelper.GetSqlDataFolder(databaseInstance);
 			LogMsg(String.Format("currentDataFolder={0}", currentDataFolder));
-            CreateDirectoryIfDoesntExist(currentDataFolder);
 
 			if (String.IsNullOrEmpty(currentDataFolder))
 			{
 				LogMsg(String.Format("Could not find SQL data directory for database Server={0} while attempt to upgrade database data files.", databaseInstance));
 				return false;
 			}
+            CreateDirectoryIfDoesntExist(currentDataFolder);
 
 			string mdfFilename = _databaseHelper.GetMDFFileName(databaseName);
 			string legacyDatabaseMDFFile = Path.Combine(legacyDBDataFolder, mdfFilename);

@@ -119,18 +119,18 @@ namespace InstallUpgradeHelper
             // ---------- Setup Files ----------
 
             // Non ini files
-            File.Create(_oldFolderPath + "\\RandomFile.exe").Close();
-            File.Create(_oldFolderPath + "\\RandomFile.dll").Close();
-            File.Create(_oldFolderPath + "\\RandomFile").Close();
-            File.Create(_oldFolderPath + "\\RandomFile.txt").Close();
-            File.Create(_oldFolderPath + "\\RandomFile.ini").Close();
+            File.Create(Path.Combine(_oldFolderPath, "RandomFile.exe")).Close();
+            File.Create(Path.Combine(_oldFolderPath, "RandomFile.dll")).Close();
+            File.Create(Path.Combine(_oldFolderPath, "RandomFile")).Close();
+            File.Create(Path.Combine(_oldFolderPath, "RandomFile.txt")).Close();
+            File.Create(Path.Combine(_oldFolderPath, "RandomFile.ini")).Close();
 
             // Create Database.ini and write its contents
-            using (FileStream fs = File.Create(_oldFolderPath + "\\Database.ini"))
+            using (FileStream fs = File.Create(Path.Combine(_oldFolderPath, "Database.ini")))
             {
                 fs.Write(new byte[] { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09 }, 0, 9);
             }
-            using (StreamWriter writer = new StreamWriter(_oldFolderPath + "\\Database.ini"))
+            using (StreamWriter writer = new StreamWriter(Path.Combine(_oldFolderPath, "Database.ini")))
             {
                 var contents = "[ado]" + Environment.NewLine +
                     "servername=(local)\\ATSII";
@@ -138,11 +138,11 @@ namespace InstallUpgradeHelper
             }
 
             // Create PressTool.ini
-            File.Create(_oldFolderPath + "\\PressTool.Ini").Close();
+            File.Create(Path.Combine(_oldFolderPath, "PressTool.ini")).Close();
 
             // Setup New folder files
-            File.Create(_newFolderPath + "\\SomeOtherFile.log").Close();
-            File.Create(_newFolderPath + "\\Database.INI").Close();
+            File.Create(Path.Combine(_newFolderPath, "SomeOtherFile.log")).Close();
+            File.Create(Path.Combine(_newFolderPath, "Database.ini")).Close();
 
 
             // ---------- Validate Initial Run ----------
@@ -157,31 +157,31 @@ namespace InstallUpgradeHelper
             // ---------- Validate Old Folder Contents ----------
             var oldFiles = new List<String>(Directory.GetFiles(_oldFolderPath));
             Assert.AreEqual(4, oldFiles.Count);
-            Assert.IsTrue(oldFiles.Contains(_oldFolderPath + "\\RandomFile.exe"));
-            Assert.IsTrue(oldFiles.Contains(_oldFolderPath + "\\RandomFile.dll"));
-            Assert.IsTrue(oldFiles.Contains(_oldFolderPath + "\\RandomFile"));
-            Assert.IsTrue(oldFiles.Contains(_oldFolderPath + "\\RandomFile.txt"));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_oldFolderPath, "RandomFile.exe")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_oldFolderPath, "RandomFile.dll")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_oldFolderPath, "RandomFile")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_oldFolderPath, "RandomFile.txt")));
             
 
             // ---------- Validate New Folder Contents ----------
             var newFiles = new List<String>(Directory.GetFiles(_newFolderPath));
             Assert.AreEqual(4, newFiles.Count);
-            Assert.IsTrue(newFiles.Contains(_newFolderPath + "\\SomeOtherFile.log"));
-            Assert.IsTrue(newFiles.Contains(_newFolderPath + "\\Database.INI"));
+            Assert.IsTrue(newFiles.Contains(Path.Combine(_newFolderPath, "SomeOtherFile.log")));
+            Assert.IsTrue(newFiles.Contains(Path.Combine(_newFolderPath, "Database.ini")));
             string databaseIni = "[ado]" + Environment.NewLine +
                 "servername=(local)\\CTX";
             string databaseIniNew;
-            using (StreamReader reader = new StreamReader(_newFolderPath + "\\Database.INI"))
+            using (StreamReader reader = new StreamReader(Path.Combine(_newFolderPath, "Database.ini")))
             {
                 databaseIniNew = reader.ReadToEnd();
             }
             Assert.AreEqual(databaseIni, databaseIniNew);
-            Assert.IsTrue(newFiles.Contains(_newFolderPath + "\\RandomFile.ini"));
-            Assert.IsTrue(newFiles.Contains(_newFolderPath + "\\PressTool.Ini"));
+            Assert.IsTrue(newFiles.Contains(Path.Combine(_newFolderPath, "RandomFile.ini")));
+            Assert.IsTrue(newFiles.Contains(Path.Combine(_newFolderPath, "PressTool.ini")));
 
             // Validate PressTool.ini has Calibration value for Spacing
-            Assert.IsTrue(SimpleIni.IniHasValue("measurement", "CalibrationSpaceType", _newFolderPath + "\\PressTool.Ini"));
-            Assert.AreEqual("0", SimpleIni.IniReadValue("measurement", "CalibrationSpaceType", _newFolderPath + "\\PressTool.Ini"));
+            Assert.IsTrue(SimpleIni.IniHasValue("measurement", "CalibrationSpaceType", Path.Combine(_newFolderPath, "PressTool.ini")));
+            Assert.AreEqual("0", SimpleIni.IniReadValue("measurement", "CalibrationSpaceType", Path.Combine(_newFolderPath, "PressTool.ini")));
         }
 
         /// <summary>
@@ -193,18 +193,18 @@ namespace InstallUpgradeHelper
             // ---------- Setup Files ----------
 
             // Non ini files
-            File.Create(_oldFolderPath + "\\RandomFile.exe").Close();
-            File.Create(_oldFolderPath + "\\RandomFile.dll").Close();
-            File.Create(_oldFolderPath + "\\RandomFile").Close();
-            File.Create(_oldFolderPath + "\\RandomFile.txt").Close();
-            File.Create(_oldFolderPath + "\\RandomFile.ini").Close();
+            File.Create(Path.Combine(_oldFolderPath, "RandomFile.exe")).Close();
+            File.Create(Path.Combine(_oldFolderPath, "RandomFile.dll")).Close();
+            File.Create(Path.Combine(_oldFolderPath, "RandomFile")).Close();
+            File.Create(Path.Combine(_oldFolderPath, "RandomFile.txt")).Close();
+            File.Create(Path.Combine(_oldFolderPath, "RandomFile.ini")).Close();
 
             // Create Database.ini and write its contents
-            using (FileStream fs = File.Create(_oldFolderPath + "\\Database.ini"))
+            using (FileStream fs = File.Create(Path.Combine(_oldFolderPath, "Database.ini")))
             {
                 fs.Write(new byte[] { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09 }, 0, 9);
             }
-            using (StreamWriter writer = new StreamWriter(_oldFolderPath + "\\Database.ini"))
+            using (StreamWriter writer = new StreamWriter(Path.Combine(_oldFolderPath, "Database.ini")))
             {
                 var contents = "[ado]" + Environment.NewLine +
                     "servername=(local)\\ATSII";
@@ -212,11 +212,11 @@ namespace InstallUpgradeHelper
             }
 
             // Create PressTool.ini
-            File.Create(_oldFolderPath + "\\PressTool.Ini").Close();
+            File.Create(Path.Combine(_oldFolderPath, "PressTool.ini")).Close();
 
             // Setup New folder files
-            File.Create(_newFolderPath + "\\SomeOtherFile.log").Close();
-            File.Create(_newFolderPath + "\\Database.INI").Close();
+            File.Create(Path.Combine(_newFolderPath, "SomeOtherFile.log")).Close();
+            File.Create(Path.Combine(_newFolderPath, "Database.ini")).Close();
 
 
             // ---------- Validate Initial Run ----------
@@ -231,30 +231,30 @@ namespace InstallUpgradeHelper
             // ---------- Validate Old Folder Contents ----------
             var oldFiles = new List<String>(Directory.GetFiles(_oldFolderPath));
             Assert.AreEqual(4, oldFiles.Count);
-            Assert.IsTrue(oldFiles.Contains(_oldFolderPath + "\\RandomFile.exe"));
-            Assert.IsTrue(oldFiles.Contains(_oldFolderPath + "\\RandomFile.dll"));
-            Assert.IsTrue(oldFiles.Contains(_oldFolderPath + "\\RandomFile"));
-            Assert.IsTrue(oldFiles.Contains(_oldFolderPath + "\\RandomFile.txt"));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_oldFolderPath, "RandomFile.exe")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_oldFolderPath, "RandomFile.dll")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_oldFolderPath, "RandomFile")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_oldFolderPath, "RandomFile.txt")));
 
 
             // ---------- Validate New Folder Contents ----------
             var newFiles = new List<String>(Directory.GetFiles(_newFolderPath));
             Assert.AreEqual(4, newFiles.Count);
-            Assert.IsTrue(newFiles.Contains(_newFolderPath + "\\SomeOtherFile.log"));
-            Assert.IsTrue(newFiles.Contains(_newFolderPath + "\\Database.INI"));
+            Assert.IsTrue(newFiles.Contains(Path.Combine(_newFolderPath, "SomeOtherFile.log")));
+            Assert.IsTrue(newFiles.Contains(Path.Combine(_newFolderPath, "Database.ini")));
             string databaseIni = "[ado]" + Environment.NewLine +
                 "servername=(local)\\ATSII";
             string databaseIniNew;
-            using (StreamReader reader = new StreamReader(_newFolderPath + "\\Database.INI"))
+            using (StreamReader reader = new StreamReader(Path.Combine(_newFolderPath, "Database.ini")))
             {
                 databaseIniNew = reader.ReadToEnd();
             }
             Assert.AreEqual(databaseIni, databaseIniNew);
-            Assert.IsTrue(newFiles.Contains(_newFolderPath + "\\RandomFile.ini"));
-            Assert.IsTrue(newFiles.Contains(_newFolderPath + "\\PressTool.Ini"));
+            Assert.IsTrue(newFiles.Contains(Path.Combine(_newFolderPath, "RandomFile.ini")));
+            Assert.IsTrue(newFiles.Contains(Path.Combine(_newFolderPath, "PressTool.ini")));
 
             // Validate PressTool.ini has no Calibration value for Spacing
-            Assert.IsFalse(SimpleIni.IniHasValue("measurement", "CalibrationSpaceType", _newFolderPath + "\\PressTool.Ini"));
+            Assert.IsFalse(SimpleIni.IniHasValue("measurement", "CalibrationSpaceType", Path.Combine(_newFolderPath, "PressTool.ini")));
         }
         
 
@@ -307,20 +307,20 @@ namespace InstallUpgradeHelper
             // ---------- Setup Files ----------
 
             // Legacy .bak files
-            File.Create(_oldSqlBackupPath + "\\RandomFile.exe").Close();
-            File.Create(_oldSqlBackupPath + "\\RandomFile.dll").Close();
-            File.Create(_oldSqlBackupPath + "\\RandomFile").Close();
-            File.Create(_oldSqlBackupPath + "\\DefaultDatabase.bak").Close();
-            File.Create(_oldSqlBackupPath + "\\Backup1.bak").Close();
-            using (FileStream fs = File.Create(_oldSqlBackupPath + "\\Backup2.bak"))
+            File.Create(Path.Combine(_oldSqlBackupPath, "RandomFile.exe")).Close();
+            File.Create(Path.Combine(_oldSqlBackupPath, "RandomFile.dll")).Close();
+            File.Create(Path.Combine(_oldSqlBackupPath, "RandomFile")).Close();
+            File.Create(Path.Combine(_oldSqlBackupPath, "DefaultDatabase.bak")).Close();
+            File.Create(Path.Combine(_oldSqlBackupPath, "Backup1.bak")).Close();
+            using (FileStream fs = File.Create(Path.Combine(_oldSqlBackupPath, "Backup2.bak")))
             {
                 fs.Write(new byte[] { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09 }, 0, 9);
             }
 
             // New .bak files
-            File.Create(_newSqlBackupPath + "\\SomeOtherFile.log").Close();
-            File.Create(_newSqlBackupPath + "\\Backup2.bak").Close();
-            File.Create(_newSqlBackupPath + "\\Backup3.bak").Close();
+            File.Create(Path.Combine(_newSqlBackupPath, "SomeOtherFile.log")).Close();
+            File.Create(Path.Combine(_newSqlBackupPath, "Backup2.bak")).Close();
+            File.Create(Path.Combine(_newSqlBackupPath, "Backup3.bak")).Close();
 
 
             // ---------- Validate Initial Run ----------
@@ -338,21 +338,21 @@ namespace InstallUpgradeHelper
             // ---------- Validate Old Folder Contents ----------
             var oldFiles = new List<String>(Directory.GetFiles(_oldSqlBackupPath));
             Assert.AreEqual(5, oldFiles.Count);
-            Assert.IsTrue(oldFiles.Contains(_oldSqlBackupPath + "\\RandomFile.exe"));
-            Assert.IsTrue(oldFiles.Contains(_oldSqlBackupPath + "\\RandomFile.dll"));
-            Assert.IsTrue(oldFiles.Contains(_oldSqlBackupPath + "\\RandomFile"));
-            Assert.IsTrue(oldFiles.Contains(_oldSqlBackupPath + "\\DefaultDatabase.bak"));
-            Assert.IsTrue(oldFiles.Contains(_oldSqlBackupPath + "\\Backup2.bak"));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_oldSqlBackupPath, "RandomFile.exe")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_oldSqlBackupPath, "RandomFile.dll")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_oldSqlBackupPath, "RandomFile")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_oldSqlBackupPath, "DefaultDatabase.bak")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_oldSqlBackupPath, "Backup2.bak")));
 
 
             // ---------- Validate New Folder Contents ----------
             var newFiles = new List<String>(Directory.GetFiles(_newSqlBackupPath));
             Assert.AreEqual(4, newFiles.Count);
-            Assert.IsTrue(newFiles.Contains(_newSqlBackupPath + "\\SomeOtherFile.log"));
-            Assert.IsTrue(newFiles.Contains(_newSqlBackupPath + "\\Backup1.bak"));
-            Assert.IsTrue(newFiles.Contains(_newSqlBackupPath + "\\Backup2.bak"));
-            Assert.AreEqual(0, new FileInfo(_newSqlBackupPath + "\\Backup2.bak").Length);
-            Assert.IsTrue(newFiles.Contains(_newSqlBackupPath + "\\Backup3.bak"));
+            Assert.IsTrue(newFiles.Contains(Path.Combine(_newSqlBackupPath, "SomeOtherFile.log")));
+            Assert.IsTrue(newFiles.Contains(Path.Combine(_newSqlBackupPath, "Backup1.bak")));
+            Assert.IsTrue(newFiles.Contains(Path.Combine(_newSqlBackupPath, "Backup2.bak")));
+            Assert.AreEqual(0, new FileInfo(Path.Combine(_newSqlBackupPath, "Backup2.bak")).Length);
+            Assert.IsTrue(newFiles.Contains(Path.Combine(_newSqlBackupPath, "Backup3.bak")));
         }
 
 
@@ -364,9 +364,9 @@ namespace InstallUpgradeHelper
         public void TestUpgradeDB()
         {
             // Create Legacy Database Files
-            File.Create(_legacyDBDataFolder + "\\RandomFile.bleh").Close();
-            File.Create(_legacyDBDataFolder + "\\ATSII_Data.mdf").Close();
-            File.Create(_legacyDBDataFolder + "\\ATSII_log.LDF").Close();
+            File.Create(Path.Combine(_legacyDBDataFolder, "RandomFile.bleh")).Close();
+            File.Create(Path.Combine(_legacyDBDataFolder, "ATSII_Data.mdf")).Close();
+            File.Create(Path.Combine(_legacyDBDataFolder, "ATSII_log.LDF")).Close();
             
             // Set new data folder
             _sqlHelperMock.GetSqlDataFolderResult = _newDBDataFolder;
@@ -377,16 +377,16 @@ namespace InstallUpgradeHelper
             // Validate Legacy folder contents
             var oldFiles = new List<String>(Directory.GetFiles(_legacyDBDataFolder));
             Assert.AreEqual(4, oldFiles.Count);
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\ATSII_Data.mdf"));
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\ATSII_log.LDF"));
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\RandomFile.bleh"));
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\CTX_UPGRADED"));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "ATSII_Data.mdf")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "ATSII_log.LDF")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "RandomFile.bleh")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "CTX_UPGRADED")));
 
             // Validate New folder contents
             var newFiles = new List<String>(Directory.GetFiles(_newDBDataFolder));
             Assert.AreEqual(2, newFiles.Count);
-            Assert.IsTrue(newFiles.Contains(_newDBDataFolder + "\\ATSII_Data.mdf"));
-            Assert.IsTrue(newFiles.Contains(_newDBDataFolder + "\\ATSII_log.LDF"));
+            Assert.IsTrue(newFiles.Contains(Path.Combine(_newDBDataFolder, "ATSII_Data.mdf")));
+            Assert.IsTrue(newFiles.Contains(Path.Combine(_newDBDataFolder, "ATSII_log.LDF")));
 
             // Validate SQL Info
             Assert.AreEqual("CTX", _sqlHelperMock.GetSqlDataFolderParamServerInstance);
@@ -399,9 +399,9 @@ namespace InstallUpgradeHelper
         public void TestUpgradeDBITX()
         {
             // Create Legacy Database Files
-            File.Create(_legacyDBDataFolder + "\\RandomFile.bleh").Close();
-            File.Create(_legacyDBDataFolder + "\\ATSII_Data.mdf").Close();
-            File.Create(_legacyDBDataFolder + "\\ATSII_log.LDF").Close();
+            File.Create(Path.Combine(_legacyDBDataFolder, "RandomFile.bleh")).Close();
+            File.Create(Path.Combine(_legacyDBDataFolder, "ATSII_Data.mdf")).Close();
+            File.Create(Path.Combine(_legacyDBDataFolder, "ATSII_log.LDF")).Close();
 
             // Set new data folder
             _sqlHelperMock.GetSqlDataFolderResult = _newDBDataFolder;
@@ -412,16 +412,16 @@ namespace InstallUpgradeHelper
             // Validate Legacy folder contents
             var oldFiles = new List<String>(Directory.GetFiles(_legacyDBDataFolder));
             Assert.AreEqual(4, oldFiles.Count);
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\ATSII_Data.mdf"));
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\ATSII_log.LDF"));
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\RandomFile.bleh"));
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\UPGRADED"));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "ATSII_Data.mdf")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "ATSII_log.LDF")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "RandomFile.bleh")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "UPGRADED")));
 
             // Validate New folder contents
             var newFiles = new List<String>(Directory.GetFiles(_newDBDataFolder));
             Assert.AreEqual(2, newFiles.Count);
-            Assert.IsTrue(newFiles.Contains(_newDBDataFolder + "\\ATSII_Data.mdf"));
-            Assert.IsTrue(newFiles.Contains(_newDBDataFolder + "\\ATSII_log.LDF"));
+            Assert.IsTrue(newFiles.Contains(Path.Combine(_newDBDataFolder, "ATSII_Data.mdf")));
+            Assert.IsTrue(newFiles.Contains(Path.Combine(_newDBDataFolder, "ATSII_log.LDF")));
 
             // Validate SQL Info
             Assert.AreEqual("ITX", _sqlHelperMock.GetSqlDataFolderParamServerInstance);
@@ -434,13 +434,13 @@ namespace InstallUpgradeHelper
         public void TestUpgradeDBFilesAlreadyInNewLocation()
         {
             // Create Legacy Database Files
-            File.Create(_legacyDBDataFolder + "\\RandomFile.bleh").Close();
-            File.Create(_legacyDBDataFolder + "\\ATSII_Data.mdf").Close();
-            File.Create(_legacyDBDataFolder + "\\ATSII_log.LDF").Close();
+            File.Create(Path.Combine(_legacyDBDataFolder, "RandomFile.bleh")).Close();
+            File.Create(Path.Combine(_legacyDBDataFolder, "ATSII_Data.mdf")).Close();
+            File.Create(Path.Combine(_legacyDBDataFolder, "ATSII_log.LDF")).Close();
 
             // Create New Database Files (simulates it being already there)
-            File.Create(_newDBDataFolder + "\\ATSII_Data.mdf").Close();
-            File.Create(_newDBDataFolder + "\\ATSII_log.LDF").Close();
+            File.Create(Path.Combine(_newDBDataFolder, "ATSII_Data.mdf")).Close();
+            File.Create(Path.Combine(_newDBDataFolder, "ATSII_log.LDF")).Close();
 
             // Set new data folder
             _sqlHelperMock.GetSqlDataFolderResult = _newDBDataFolder;
@@ -451,16 +451,16 @@ namespace InstallUpgradeHelper
             // Validate Legacy folder contents
             var oldFiles = new List<String>(Directory.GetFiles(_legacyDBDataFolder));
             Assert.AreEqual(4, oldFiles.Count);
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\ATSII_Data.mdf"));
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\ATSII_log.LDF"));
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\RandomFile.bleh"));
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\CTX_UPGRADED"));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "ATSII_Data.mdf")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "ATSII_log.LDF")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "RandomFile.bleh")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "CTX_UPGRADED")));
 
             // Validate New folder contents
             var newFiles = new List<String>(Directory.GetFiles(_newDBDataFolder));
             Assert.AreEqual(2, newFiles.Count);
-            Assert.IsTrue(newFiles.Contains(_newDBDataFolder + "\\ATSII_Data.mdf"));
-            Assert.IsTrue(newFiles.Contains(_newDBDataFolder + "\\ATSII_log.LDF"));
+            Assert.IsTrue(newFiles.Contains(Path.Combine(_newDBDataFolder, "ATSII_Data.mdf")));
+            Assert.IsTrue(newFiles.Contains(Path.Combine(_newDBDataFolder, "ATSII_log.LDF")));
 
             // Validate SQL Info
             Assert.AreEqual("CTX", _sqlHelperMock.GetSqlDataFolderParamServerInstance);
@@ -473,9 +473,9 @@ namespace InstallUpgradeHelper
         public void TestUpgradeDBLegacyFolderAlreadyUpgraded()
         {
             // Create Legacy Database Files
-            File.Create(_legacyDBDataFolder + "\\ATSII_Data.mdf").Close();
-            File.Create(_legacyDBDataFolder + "\\ATSII_log.LDF").Close();
-            File.Create(_legacyDBDataFolder + "\\CTX_UPGRADED").Close();
+            File.Create(Path.Combine(_legacyDBDataFolder, "ATSII_Data.mdf")).Close();
+            File.Create(Path.Combine(_legacyDBDataFolder, "ATSII_log.LDF")).Close();
+            File.Create(Path.Combine(_legacyDBDataFolder, "CTX_UPGRADED")).Close();
 
             // Set new data folder
             _sqlHelperMock.GetSqlDataFolderResult = _newDBDataFolder;
@@ -486,9 +486,9 @@ namespace InstallUpgradeHelper
             // Validate Legacy folder contents
             var oldFiles = new List<String>(Directory.GetFiles(_legacyDBDataFolder));
             Assert.AreEqual(3, oldFiles.Count);
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\ATSII_Data.mdf"));
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\ATSII_log.LDF"));
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\CTX_UPGRADED"));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "ATSII_Data.mdf")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "ATSII_log.LDF")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "CTX_UPGRADED")));
 
             // Validate New folder contents
             var newFiles = new List<String>(Directory.GetFiles(_newDBDataFolder));
@@ -505,8 +505,8 @@ namespace InstallUpgradeHelper
         public void TestUpgradeDBNoLegacyFiles()
         {
             // Create Legacy non-database files
-            File.Create(_legacyDBDataFolder + "\\something.blah").Close();
-            File.Create(_legacyDBDataFolder + "\\somethine else.bleh").Close();
+            File.Create(Path.Combine(_legacyDBDataFolder, "something.blah")).Close();
+            File.Create(Path.Combine(_legacyDBDataFolder, "somethine else.bleh")).Close();
 
             // Set new data folder
             _sqlHelperMock.GetSqlDataFolderResult = _newDBDataFolder;
@@ -517,8 +517,8 @@ namespace InstallUpgradeHelper
             // Validate Legacy folder contents
             var oldFiles = new List<String>(Directory.GetFiles(_legacyDBDataFolder));
             Assert.AreEqual(2, oldFiles.Count);
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\something.blah"));
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\somethine else.bleh"));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "something.blah")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "somethine else.bleh")));
 
             // Validate New folder contents
             var newFiles = new List<String>(Directory.GetFiles(_newDBDataFolder));
@@ -538,8 +538,8 @@ namespace InstallUpgradeHelper
         public void TestUpgradeDBFailedToCopyFiles()
         {
             // Create Legacy Database Files
-            FileStream fs = File.Create(_legacyDBDataFolder + "\\ATSII_Data.mdf");
-            FileStream fs2 = File.Create(_legacyDBDataFolder + "\\ATSII_log.LDF");
+            FileStream fs = File.Create(Path.Combine(_legacyDBDataFolder, "ATSII_Data.mdf"));
+            FileStream fs2 = File.Create(Path.Combine(_legacyDBDataFolder, "ATSII_log.LDF"));
 
             // Set new data folder
             _sqlHelperMock.GetSqlDataFolderResult = _newDBDataFolder;
@@ -550,8 +550,8 @@ namespace InstallUpgradeHelper
             // Validate Legacy folder contents
             var oldFiles = new List<String>(Directory.GetFiles(_legacyDBDataFolder));
             Assert.AreEqual(2, oldFiles.Count);
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\ATSII_Data.mdf"));
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\ATSII_log.LDF"));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "ATSII_Data.mdf")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "ATSII_log.LDF")));
             
             // Validate New folder contents
             var newFiles = new List<String>(Directory.GetFiles(_newDBDataFolder));
@@ -572,8 +572,8 @@ namespace InstallUpgradeHelper
         public void TestUpgradeDBMissingLDFFile()
         {
             // Create Legacy Files
-            File.Create(_legacyDBDataFolder + "\\ATSII_Data.mdf").Close();
-            File.Create(_legacyDBDataFolder + "\\not the right log file.LDF").Close();
+            File.Create(Path.Combine(_legacyDBDataFolder, "ATSII_Data.mdf")).Close();
+            File.Create(Path.Combine(_legacyDBDataFolder, "not the right log file.LDF")).Close();
 
             // Set new data folder
             _sqlHelperMock.GetSqlDataFolderResult = _newDBDataFolder;
@@ -584,8 +584,8 @@ namespace InstallUpgradeHelper
             // Validate Legacy folder contents
             var oldFiles = new List<String>(Directory.GetFiles(_legacyDBDataFolder));
             Assert.AreEqual(2, oldFiles.Count);
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\ATSII_Data.mdf"));
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\not the right log file.LDF"));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "ATSII_Data.mdf")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "not the right log file.LDF")));
             
             // Validate New folder contents
             var newFiles = new List<String>(Directory.GetFiles(_newDBDataFolder));
@@ -602,8 +602,8 @@ namespace InstallUpgradeHelper
         public void TestUpgradeDBMissingMDFFile()
         {
             // Create Legacy Files
-            File.Create(_legacyDBDataFolder + "\\not the correct data file.mdf").Close();
-            File.Create(_legacyDBDataFolder + "\\ATSII_log.LDF").Close();
+            File.Create(Path.Combine(_legacyDBDataFolder, "not the correct data file.mdf")).Close();
+            File.Create(Path.Combine(_legacyDBDataFolder, "ATSII_log.LDF")).Close();
 
             // Set new data folder
             _sqlHelperMock.GetSqlDataFolderResult = _newDBDataFolder;
@@ -614,8 +614,8 @@ namespace InstallUpgradeHelper
             // Validate Legacy folder contents
             var oldFiles = new List<String>(Directory.GetFiles(_legacyDBDataFolder));
             Assert.AreEqual(2, oldFiles.Count);
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\not the correct data file.mdf"));
-            Assert.IsTrue(oldFiles.Contains(_legacyDBDataFolder + "\\ATSII_log.LDF"));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "not the correct data file.mdf")));
+            Assert.IsTrue(oldFiles.Contains(Path.Combine(_legacyDBDataFolder, "ATSII_log.LDF")));
 
             // Validate New folder contents
             var newFiles = new List<String>(Directory.GetFiles(_newDBDataFolder));
