@@ -332,6 +332,7 @@ namespace InstallUpgradeHelper
 							catch (Exception e)
 							{
 								LogMsg(String.Format("Exception [{0}] while trying to move the database backup file [{1}] to location [{2}].  Another application may still be using this file.", e.Message, legacyBackupFile, newFileLocation));
+								continue;
 							}
 							try
 							{
@@ -415,6 +416,7 @@ namespace InstallUpgradeHelper
 							catch (Exception e)
 							{
 								LogMsg(String.Format("Warning [{0}] while trying to move the database backup file [{1}] to location [{2}].  Another application may still be using this file.", e.Message, file, newFileLocation));
+								continue;
 							}
 							try
 							{
@@ -679,6 +681,11 @@ namespace InstallUpgradeHelper
 	    public bool GrantFullAccessToSQLDatabaseBackupDirectory(string serverInstance)
 	    {
 	        string path = _databaseHelper.GetSQLBackupFolderPath(serverInstance);
+	        if (String.IsNullOrEmpty(path))
+	        {
+	            LogMsg(String.Format("Could not find backup directory for database Server={0} while attempt to grant full access to it.", serverInstance));
+	            return false;
+	        }
             CreateDirectoryIfDoesntExist(path);
 	        bool ret = GrantFullAccessToPath(path);
 	        return ret;
