@@ -362,15 +362,15 @@ namespace InstallUpgradeHelper
 				LogMsg(String.Format("The previous database backup folder [{0}] no longer exists.  No backup files to move", legacyDBBackupFolder));
 			}
 
-			string sqlBackupFile = _databaseHelper.GetSQLBackupFolderPath(databaseInstance);
-			if (String.IsNullOrEmpty(sqlBackupFile))
+			string sqlBackupFolder = _databaseHelper.GetSQLBackupFolderPath(databaseInstance);
+			if (String.IsNullOrEmpty(sqlBackupFolder))
 			{
-				LogMsg(String.Format("The previous database backup folder [{0}] no longer exists.  No backup files to move", sqlBackupFile));
+				LogMsg(String.Format("The previous database backup folder [{0}] no longer exists.  No backup files to move", sqlBackupFolder));
 			}
 
-			string downloadDir = Path.Combine(GetCommonAppDataPathForApplicationType(applicationType), "DatabaseBackups"); 
-			bool backedUpFiles = CopyDatabaseBackupFiles(legacyDBBackupFolder, downloadDir);
-			backedUpFiles = CopyDatabaseBackupFiles(sqlBackupFile, downloadDir) || backedUpFiles;
+			string databaseBackupsFolder = Path.Combine(GetCommonAppDataPathForApplicationType(applicationType), "DatabaseBackups"); 
+			bool backedUpFiles = CopyDatabaseBackupFiles(legacyDBBackupFolder, databaseBackupsFolder);
+			backedUpFiles = CopyDatabaseBackupFiles(sqlBackupFolder, databaseBackupsFolder) || backedUpFiles;
 
 			return backedUpFiles;
 		}
@@ -656,23 +656,23 @@ namespace InstallUpgradeHelper
 
 	    public bool GrantFullAccessWindowsAlraLioIniFile()
 	    {
-            string netDetIniPath = Path.Combine(GetWindowsDirectory(), "AlraLio.ini");
+            string alraLioIniPath = Path.Combine(GetWindowsDirectory(), "AlraLio.ini");
 
-            LogMsg(string.Format("Attempting to grant full permission to file:  {0}", netDetIniPath));
+            LogMsg(string.Format("Attempting to grant full permission to file:  {0}", alraLioIniPath));
 
             try
             {
-                if (!(File.Exists(netDetIniPath)))
+                if (!(File.Exists(alraLioIniPath)))
                 {
                     return true;
                 }
 
                 var accessControl = new AccessControl();
-                accessControl.GrantFileFullAccess(netDetIniPath);
+                accessControl.GrantFileFullAccess(alraLioIniPath);
             }
             catch (Exception ex)
             {
-                LogMsg(String.Format("Error granting full permissions to file:  {0}:  ", netDetIniPath) + ex.Message);
+                LogMsg(String.Format("Error granting full permissions to file:  {0}:  ", alraLioIniPath) + ex.Message);
                 return false;
             }
             return true;
