@@ -687,8 +687,7 @@ namespace InstallUpgradeHelper
 	            return false;
 	        }
             CreateDirectoryIfDoesntExist(path);
-	        bool ret = GrantFullAccessToPath(path);
-	        return ret;
+	        return GrantFullAccessToPath(path);
 	    }
 
 		public void CreateDirectoryIfDoesntExist(string directory)
