@@ -629,7 +629,7 @@ namespace InstallUpgradeHelper
         /// Tests UpgradeDB for error getting SQL Data Folder.
         /// </summary>
         [Test]
-        public void TestUpgradeDBErrorGettingSQLBackupPath()
+        public void TestUpgradeDBErrorGettingSQLDataFolder()
         {
             _sqlHelperMock.GetSqlDataFolderResult = String.Empty;    // simulate error
             Assert.IsFalse(_instance.UpgradeDB(_legacyDBDataFolder, "ATSII", "CTZ"));
@@ -718,7 +718,7 @@ namespace InstallUpgradeHelper
         /// Tests FindAndReplaceEnvironmentVariables when the variable doesn't actually exist.
         /// </summary>
         [Test]
-        public void TestFindAndReplaceEnvironmentVariablesNotAValidEnvironmnetVariable()
+        public void TestFindAndReplaceEnvironmentVariablesNotAValidEnvironmentVariable()
         {
             Assert.AreEqual(@"Hi;%NotARealVariable%;Bye", 
                 _instance.FindAndReplaceEnvironmentVariables(@"Hi;%NotARealVariable%;Bye"));
